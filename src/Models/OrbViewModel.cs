@@ -121,7 +121,7 @@ public sealed class OrbViewModel
                 new OrbArrowTarget(
                     string.IsNullOrWhiteSpace(MeetingId) && string.IsNullOrWhiteSpace(CalendarEventId)
                         ? Models.OrbArrow.OpenLobbyWindow
-                        : Models.OrbArrow.OpenCurrentMeeting,
+                        : Models.OrbArrow.OpenMeeting,
                     MeetingId,
                     CalendarEventId)
             ];
