@@ -13,6 +13,16 @@ public partial class WaveformIcon : UserControl
         // Array index is the bar index passed to GetBarScale and BarLayout; Update and ShowStatic
         // assume exactly five bars.
         _bars = [Bar0, Bar1, Bar2, Bar3, Bar4];
+        // Five white bars, BarWidth wide with BarGap between them, in a 14-by-16 box.
+        WaveformCanvas.Width = WaveformAnimation.BarCount * (WaveformAnimation.BarWidth + WaveformAnimation.BarGap) - WaveformAnimation.BarGap;
+        WaveformCanvas.Height = 16;
+        for (var i = 0; i < _bars.Length; i++)
+        {
+            _bars[i].Width = WaveformAnimation.BarWidth;
+            _bars[i].RadiusX = _bars[i].RadiusY = WaveformAnimation.CornerRadius;
+            _bars[i].Fill = OrbColors.WhiteBrush;
+            Canvas.SetLeft(_bars[i], i * (WaveformAnimation.BarWidth + WaveformAnimation.BarGap));
+        }
     }
 
     public void Update(WaveformAnimation wf)
