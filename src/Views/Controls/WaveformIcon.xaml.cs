@@ -14,7 +14,7 @@ public partial class WaveformIcon : UserControl
         // assume exactly five bars.
         _bars = [Bar0, Bar1, Bar2, Bar3, Bar4];
         // Five white bars, BarWidth wide with BarGap between them, in a 14-by-16 box.
-        WaveformCanvas.Width = WaveformAnimation.BarCount * (WaveformAnimation.BarWidth + WaveformAnimation.BarGap) - WaveformAnimation.BarGap;
+        WaveformCanvas.Width = 14;
         WaveformCanvas.Height = 16;
         for (var i = 0; i < _bars.Length; i++)
         {
