@@ -1053,6 +1053,8 @@ public partial class OrbWindow : Window
         // The stored fraction is re-applied to the new work area. Example: 0.5 on a 1040-tall area
         // at top 0 gives centre 520.
         _anchorCenterY = screenBounds.Top + screenBounds.Height * _anchorCenterYPercent;
+        // Idle frames skip layout, so the window is moved to the new anchor here.
+        ApplyVisualState();
     }
 
     private static double Lerp(double a, double b, double t) => a + (b - a) * t;
