@@ -240,7 +240,7 @@ internal sealed class IpcServer : IDisposable
 
         try
         {
-            var proc = System.Diagnostics.Process.GetProcessById(_tauriPid.Value);
+            using var proc = System.Diagnostics.Process.GetProcessById(_tauriPid.Value);
             if (proc.HasExited)
             {
                 Console.WriteLine("[IPC] Tauri process has exited, terminating orb");

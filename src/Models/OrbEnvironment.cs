@@ -110,6 +110,7 @@ sealed class OrbEnvironment : IComparable<OrbEnvironment>
                 Console.WriteLine($"[App] Terminating lower-priority orb: {env.Name}");
                 // Find and kill processes with matching name
                 foreach (var proc in System.Diagnostics.Process.GetProcessesByName("WelvaZa"))
+                using (proc)
                 {
                     // Skip the current process in case it has the same process name.
                     if (proc.Id == Environment.ProcessId) continue;
